@@ -73,24 +73,21 @@ namespace Box.V2
 
         internal async Task<T> SendAsync<T>(HttpRequestMessage request)
         {
-            using (request)
+            if (Auth.Session != null)
             {
-                if (Auth.Session != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Auth.Session.AccessToken);
+            }
+
+            using (var response = await _http.SendAsync(request).ConfigureAwait(false))
+            {
+                var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
                 {
-                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Auth.Session.AccessToken);
+                    throw new BoxException(string.Format(CultureInfo.InvariantCulture, "{0} {1}: {2}",
+                        (int)response.StatusCode, response.StatusCode, body));
                 }
 
-                using (var response = await _http.SendAsync(request).ConfigureAwait(false))
-                {
-                    var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        throw new BoxException(string.Format(CultureInfo.InvariantCulture, "{0} {1}: {2}",
-                            (int)response.StatusCode, response.StatusCode, body));
-                    }
-
-                    return body.Length == 0 ? default(T) : JsonSerializer.Deserialize<T>(body, Json);
-                }
+                return body.Length == 0 ? default(T) : JsonSerializer.Deserialize<T>(body, Json);
             }
         }
     }
