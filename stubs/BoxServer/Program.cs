@@ -34,20 +34,11 @@ namespace BoxServer
             var sessions = new Dictionary<string, UploadSession>();
             var lastId = 0;
 
-            string NewId()
-            {
-                return Guid.NewGuid().ToString("N");
-            }
+            string NewId() => Guid.NewGuid().ToString("N");
 
-            string Sha1(byte[] bytes)
-            {
-                return "sha=" + Convert.ToBase64String(SHA1.HashData(bytes));
-            }
+            string Sha1(byte[] bytes) => Convert.ToBase64String(SHA1.HashData(bytes));
 
-            string Root(HttpRequest request)
-            {
-                return request.Scheme + "://" + request.Host + "/";
-            }
+            string Root(HttpRequest request) => request.Scheme + "://" + request.Host + "/";
 
             object ToJson(HttpRequest request, Item item)
             {
@@ -55,12 +46,16 @@ namespace BoxServer
                 return new { type = item.Type, id = item.Id, name = item.Name, shared_link = link };
             }
 
+            Item Folder(string id) => items.Find(i => i.Id == id && i.Type == "folder");
+
+            IResult NotFound() => Results.NotFound(new { code = "not_found" });
+
             // Null when the folder takes an item of that name; names clash without regard to case.
             IResult Refuse(string folderId, string itemName)
             {
-                if (!items.Any(i => i.Id == folderId && i.Type == "folder"))
+                if (Folder(folderId) == null)
                 {
-                    return Results.NotFound(new { code = "not_found" });
+                    return NotFound();
                 }
 
                 return items.Any(i => i.ParentId == folderId && string.Equals(i.Name, itemName, StringComparison.OrdinalIgnoreCase))
@@ -85,16 +80,13 @@ namespace BoxServer
                 }
             }
 
-            Item NewItem(string type, JsonElement attributes, byte[] content)
+            Item NewItem(string type, JsonElement attributes, byte[] content) => new Item
             {
-                return new Item
-                {
-                    Type = type,
-                    Name = attributes.GetProperty("name").GetString(),
-                    ParentId = attributes.GetProperty("parent").GetProperty("id").GetString(),
-                    Content = content
-                };
-            }
+                Type = type,
+                Name = attributes.GetProperty("name").GetString(),
+                ParentId = attributes.GetProperty("parent").GetProperty("id").GetString(),
+                Content = content
+            };
 
             app.Use(async (context, next) =>
             {
@@ -155,9 +147,9 @@ namespace BoxServer
             {
                 lock (gate)
                 {
-                    if (!items.Any(i => i.Id == id && i.Type == "folder"))
+                    if (Folder(id) == null)
                     {
-                        return Results.NotFound(new { code = "not_found" });
+                        return NotFound();
                     }
 
                     var children = items.Where(i => i.ParentId == id).ToList();
@@ -170,8 +162,8 @@ namespace BoxServer
             {
                 lock (gate)
                 {
-                    var folder = items.Find(i => i.Id == id && i.Type == "folder");
-                    return folder == null ? Results.NotFound(new { code = "not_found" }) : Results.Json(ToJson(request, folder));
+                    var folder = Folder(id);
+                    return folder == null ? NotFound() : Results.Json(ToJson(request, folder));
                 }
             });
 
@@ -227,7 +219,7 @@ namespace BoxServer
                 await request.Body.CopyToAsync(part);
                 var bytes = part.ToArray();
                 var range = request.GetTypedHeaders().ContentRange;
-                if (request.Headers["Digest"] != Sha1(bytes) || range?.From == null || range.To - range.From + 1 != bytes.Length)
+                if (request.Headers["Digest"] != "sha=" + Sha1(bytes) || range?.From == null || range.To - range.From + 1 != bytes.Length)
                 {
                     return Results.BadRequest(new { code = "invalid_digest_or_range" });
                 }
@@ -237,7 +229,7 @@ namespace BoxServer
                 {
                     if (!sessions.TryGetValue(id, out var session))
                     {
-                        return Results.NotFound(new { code = "not_found" });
+                        return NotFound();
                     }
 
                     session.Parts[partId] = (range.From.Value, bytes);
@@ -252,7 +244,7 @@ namespace BoxServer
                 {
                     if (!sessions.TryGetValue(id, out var session))
                     {
-                        return Results.NotFound(new { code = "not_found" });
+                        return NotFound();
                     }
 
                     var content = new MemoryStream();
@@ -268,7 +260,7 @@ namespace BoxServer
                         content.Write(bytes);
                     }
 
-                    if (content.Length != session.FileSize || request.Headers["Digest"] != Sha1(content.ToArray()))
+                    if (content.Length != session.FileSize || request.Headers["Digest"] != "sha=" + Sha1(content.ToArray()))
                     {
                         return Results.BadRequest(new { code = "invalid_parts_or_digest" });
                     }
@@ -285,7 +277,7 @@ namespace BoxServer
                     var file = items.Find(i => i.Id == id && i.Type == "file");
                     if (file == null)
                     {
-                        return Results.NotFound(new { code = "not_found" });
+                        return NotFound();
                     }
 
                     file.Link ??= NewId();
@@ -306,7 +298,7 @@ namespace BoxServer
             {
                 lock (gate)
                 {
-                    return items.RemoveAll(i => i.Id == id && i.Type == "file") == 0 ? Results.NotFound(new { code = "not_found" }) : Results.NoContent();
+                    return items.RemoveAll(i => i.Id == id && i.Type == "file") == 0 ? NotFound() : Results.NoContent();
                 }
             });
 
