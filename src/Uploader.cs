@@ -236,8 +236,8 @@ namespace Box
                 if (openFileDialog.Result == FileSystemFileDialog.FileDialogResult.OK)
                 {
                     var folder = openFileDialog.ViewModel.SelectedItems.First();
-                     // Only the folder id is saved; UploadFolderName is left as it was.
                      prefs.UploadFolderId = folder.Id;
+                     prefs.UploadFolderName = folder.Name;
                     _prefsManager.Write();
                 }
                 else
