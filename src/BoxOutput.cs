@@ -46,6 +46,8 @@ namespace Box
         public async Task<OutputResultInfo> OutputAsync(FileMetadata fileMetaData, string fileName, IOutputListener listener,
             IntPtr parentHwnd, CancellationToken cancelToken)
         {
+            // Building the client checks the saved session, and resets it when Box refuses it.
+            _authHelper.GetClient();
             if (!_authHelper.IsSignedIn())
             {
                 ShowAccountWindow(parentHwnd, true);
@@ -78,6 +80,7 @@ namespace Box
 
         private void ShowAccountWindow(IntPtr parentHwnd, bool autoClose)
         {
+            _authHelper.GetClient();
             var window = new AccountWindow(_authHelper, _prefManager, autoClose, _productDisplayName);
             new WindowInteropHelper(window).Owner = parentHwnd;
             window.ShowDialogInBlurryScaledDPIContext();
