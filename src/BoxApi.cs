@@ -36,10 +36,9 @@ namespace Box
             return (await GetItemsAsync(parentFolderId)).Where(item => item.Type == "folder");
         }
 
-        public async Task<BoxItem> DoesFileExistAsync(string fileName, string parentFolderId)
+        public Task<BoxItem> DoesFileExistAsync(string fileName, string parentFolderId)
         {
-            return (await GetItemsAsync(parentFolderId)).FirstOrDefault(item =>
-                item.Type == "file" && string.Equals(item.Name, fileName, StringComparison.OrdinalIgnoreCase));
+            return FindItemAsync("file", fileName, parentFolderId);
         }
 
         public Task<BoxFolder> GetBoxFolderAsync(string fileId)
@@ -105,8 +104,7 @@ namespace Box
         {
             try
             {
-                var folder = (await GetChildFoldersAsync("0")).FirstOrDefault(item =>
-                    string.Equals(item.Name, _techsmithFolderName, StringComparison.OrdinalIgnoreCase));
+                var folder = await FindItemAsync("folder", _techsmithFolderName, "0");
                 if (folder == null)
                 {
                     var folderRequest = new BoxFolderRequest { Name = _techsmithFolderName, Parent = new BoxRequestEntity { Id = "0" } };
@@ -122,6 +120,15 @@ namespace Box
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Names compare without regard to case, as Box compares them.
+        /// </summary>
+        private async Task<BoxItem> FindItemAsync(string type, string name, string folderId)
+        {
+            return (await GetItemsAsync(folderId)).FirstOrDefault(item =>
+                item.Type == type && string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         private async Task<List<BoxItem>> GetItemsAsync(string folderId)

@@ -36,6 +36,7 @@ namespace Box
 
         public void ShowAccount(IntPtr parentHwnd)
         {
+            _authHelper.GetClient();
             ShowAccountWindow(parentHwnd, false);
         }
 
@@ -80,7 +81,6 @@ namespace Box
 
         private void ShowAccountWindow(IntPtr parentHwnd, bool autoClose)
         {
-            _authHelper.GetClient();
             var window = new AccountWindow(_authHelper, _prefManager, autoClose, _productDisplayName);
             new WindowInteropHelper(window).Owner = parentHwnd;
             window.ShowDialogInBlurryScaledDPIContext();
