@@ -34,21 +34,34 @@ namespace Box.Authentication
         }
 
         /// <summary>
-        /// Async void because it is a WPF event handler; an exception from SignInAsync cannot be
-        /// caught by the caller.
+        /// Async void because it is a WPF event handler; an exception from SignInAsync or LogoutAsync
+        /// cannot be caught by the caller, so it is caught here and the user stays signed out.
         /// </summary>
         private async void AuthClicked(object sender, RoutedEventArgs e)
         {
             if (_authenticated)
             {
-                // sign-out
+                // sign-out; Box revokes the shared client's tokens, so no later refresh saves them again
                 _prefManager.ResetPreferences();
                 _authenticated = false;
+                try
+                {
+                    await _authHelper.GetClient().Auth.LogoutAsync();
+                }
+                catch (Exception)
+                {
+                }
             }
             else
             {
                 // sign-in
-                _authenticated = await _authHelper.SignInAsync(_productDisplayName);
+                try
+                {
+                    _authenticated = await _authHelper.SignInAsync(_productDisplayName);
+                }
+                catch (Exception)
+                {
+                }
 
                 this.ForegroundAndActivate(); // handles action replays where the host application's window covers the settings window
             }

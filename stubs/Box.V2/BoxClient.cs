@@ -184,6 +184,21 @@ namespace Box.V2.Auth
             SessionAuthenticated?.Invoke(this, new SessionAuthenticatedEventArgs(Session));
             return Session;
         }
+
+        /// <summary>
+        /// Has the service revoke the session's tokens.
+        /// </summary>
+        public async Task LogoutAsync()
+        {
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["client_id"] = _config.ClientId,
+                ["client_secret"] = _config.ClientSecret,
+                ["token"] = Session.AccessToken
+            });
+            var request = new HttpRequestMessage(HttpMethod.Post, _service.UriOf("oauth2/revoke")) { Content = form };
+            await _service.SendAsync<object>(request).ConfigureAwait(false);
+        }
     }
 }
 

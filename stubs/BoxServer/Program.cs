@@ -141,6 +141,17 @@ namespace BoxServer
                 return Results.Json(new { access_token = token, refresh_token = NewId(), expires_in = 3600, token_type = "bearer" });
             });
 
+            app.MapPost("/oauth2/revoke", async (HttpRequest request) =>
+            {
+                var form = await request.ReadFormAsync();
+                lock (gate)
+                {
+                    tokens.Remove(form["token"].ToString());
+                }
+
+                return Results.Ok();
+            });
+
             app.MapGet("/2.0/users/me", () => Results.Json(new { type = "user", id = "1", name, login }));
 
             app.MapGet("/2.0/folders/{id}/items", (string id, int limit, int offset, HttpRequest request) =>
