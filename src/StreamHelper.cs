@@ -23,19 +23,19 @@ namespace Box
 
             do
             {
-                len = stream.Read(buffer, 0, 4096);
+                len = stream.Read(buffer, 0, buffer.Length);
                 if (len > 0)
                 {
-                    long tmp = len;
+                    long bytesToWrite = len;
                     var lastRead = false;
                     // Trims the final chunk, e.g. partSize 10000 takes reads of 4096, 4096, then
                     // 1808 bytes.
                     if (memStream.Length + len >= partSize)
                     {
-                        tmp = partSize - memStream.Length;
+                        bytesToWrite = partSize - memStream.Length;
                         lastRead = true;
                     }
-                    memStream.Write(buffer, 0, Convert.ToInt32(tmp));
+                    memStream.Write(buffer, 0, Convert.ToInt32(bytesToWrite));
 
                     if (lastRead)
                     {
