@@ -74,9 +74,9 @@ namespace Box.Authentication
             // item of folder "0".
             if (IsSignedIn())
             {
-                var oauthSession = _prefManager.Preferences.AuthSession;
-                var session = new OAuthSession(oauthSession.AccessToken, oauthSession.RefreshToken,
-                    oauthSession.ExpiresIn, oauthSession.TokenType);
+                var authSession = _prefManager.Preferences.AuthSession;
+                var session = new OAuthSession(authSession.AccessToken, authSession.RefreshToken,
+                    authSession.ExpiresIn, authSession.TokenType);
                 client = new BoxClient(_config, session);
                 try
                 {
