@@ -61,7 +61,7 @@ namespace Box.Authentication
                 var client = new BoxClient(config, GetOAuthSession());
                 try
                 {
-                    var _ = client.FoldersManager.GetFolderItemsAsync("0", 1).Result;
+                    _ = client.FoldersManager.GetFolderItemsAsync("0", 1).Result;
                     // since we're here, things are good!
                     return client;
                 }
