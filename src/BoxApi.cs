@@ -41,9 +41,9 @@ namespace Box
             return FindItemAsync("file", fileName, parentFolderId);
         }
 
-        public Task<BoxFolder> GetBoxFolderAsync(string fileId)
+        public Task<BoxFolder> GetBoxFolderAsync(string folderId)
         {
-            return _authHelper.GetClient().FoldersManager.GetInformationAsync(fileId);
+            return _authHelper.GetClient().FoldersManager.GetInformationAsync(folderId);
         }
 
         public async Task<string> CreateSharedLinkAsync(string fileId)

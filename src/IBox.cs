@@ -15,7 +15,7 @@ namespace Box
     {
         Task<System.Collections.Generic.IEnumerable<BoxItem>> GetChildFoldersAsync(string parentFolderId);
         Task<BoxItem> DoesFileExistAsync(string fileName, string parentFolderId);
-        Task<BoxFolder> GetBoxFolderAsync(string fileId);
+        Task<BoxFolder> GetBoxFolderAsync(string folderId);
         Task<string> CreateSharedLinkAsync(string fileId);
         Task<BoxUser> GetUserInformationAsync();
         /// <summary>
